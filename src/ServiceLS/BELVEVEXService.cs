@@ -17,7 +17,7 @@ namespace BELVEVEX.Service.LocalSystem
     {
         #region constant fields
 
-        private readonly static String assemblyPath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly static String assemblyPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
         private readonly static String configXml = assemblyPath + "..\\data\\config\\init.xml";
         private readonly static String configTxt = assemblyPath + "..\\data\\config\\init.txt";
         private readonly static String CurrentLanguage = String.Empty;

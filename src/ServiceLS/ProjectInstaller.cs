@@ -14,7 +14,7 @@ namespace BELVEVEX.Service.LocalSystem
     {
         #region constant fields
 
-        private readonly static String assemblyPath = AppDomain.CurrentDomain.BaseDirectory;
+        private readonly static String assemblyPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
         private readonly static String configXml = assemblyPath + "..\\data\\config\\init.xml";
         private readonly static String XPath4Service = "./config/service";
         private readonly static String XPath4Version = "./config/version";
