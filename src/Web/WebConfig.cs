@@ -22,7 +22,7 @@ namespace BELVEVEX.Web
 
         #region fields
 
-        private static XmlDocument xmlWebDoc = new XmlDocument();
+        private static XmlDocument xmlWebDoc;
 
         #endregion
 
