@@ -59,6 +59,15 @@ namespace BELVEVEX.Tests
             Assert.Equal("fr", web.SelectSingleNode("config/language").InnerText);
             Assert.Equal("firefox", web.SelectSingleNode("config/agent").InnerText);
             Assert.Equal("9090", web.SelectSingleNode("config/port").InnerText);
+
+            File.Delete(dataPath + "config/web.xml");
+            Directory.CreateDirectory(dataPath + "config/web.xml");
+            File.WriteAllText(dataPath + "config/init.txt", "it");
+            Start();
+            Directory.Delete(dataPath + "config/web.xml");
+            Assert.True(File.Exists(dataPath + "config/init.txt"));
+            Assert.Contains("init.txt error", Log());
+            File.Delete(dataPath + "config/init.txt");
         }
 
         [Fact]

@@ -49,17 +49,21 @@ namespace BELVEVEX.Service.LocalSystem
                 WebConfig.Start();
                 String[] strArray = File.ReadAllLines(configTxt);
                 String error = String.Empty;
+                Boolean isUpdated = true;
 
                 if (strArray.Length > 0)
-                    WebConfig.Update(WebConfig.IDCLANGUAGE, strArray[0], CurrentLanguage, ref error);
+                    isUpdated &= WebConfig.Update(WebConfig.IDCLANGUAGE, strArray[0], CurrentLanguage, ref error);
 
                 if (strArray.Length > 1)
-                    WebConfig.Update(WebConfig.IDCAGENT, strArray[1], CurrentLanguage, ref error);
+                    isUpdated &= WebConfig.Update(WebConfig.IDCAGENT, strArray[1], CurrentLanguage, ref error);
 
                 if (strArray.Length > 2)
-                    WebConfig.Update(WebConfig.IDCPORT, strArray[2], CurrentLanguage, ref error);
+                    isUpdated &= WebConfig.Update(WebConfig.IDCPORT, strArray[2], CurrentLanguage, ref error);
 
-                File.Delete(configTxt);
+                if (isUpdated)
+                    File.Delete(configTxt);
+                else
+                    LogManager.GetLogger("GUI_Logger").Error("[WebCPSServiceLocalSystem]Apply {0} error {1}.", configTxt, error);
             }
         }
 
